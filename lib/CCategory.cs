@@ -1,0 +1,7 @@
+namespace BackOfficeClass.Configuration
+{
+    // The page creates one and calls nothing on it.
+    public class CCategory
+    {
+    }
+}
