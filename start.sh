@@ -6,6 +6,16 @@ cd "$(dirname "$0")"
 root=$(pwd)
 run=$root/.run
 
+# Runs the command until it succeeds, for two minutes at most.
+wait_for() {
+    tries=0
+    until "$@" >/dev/null 2>&1; do
+        tries=$((tries + 1))
+        [ $tries -lt 120 ] || { echo "No answer from $1; see the logs in $run" >&2; exit 1; }
+        sleep 1
+    done
+}
+
 if ! command -v fastcgi-mono-server4 mcs nginx mariadbd curl >/dev/null; then
     apt-get update
     DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel mono-fastcgi-server4 nginx-light mariadb-server curl
@@ -21,7 +31,7 @@ fi
 if ! mysqladmin --socket="$run/db/sock" ping >/dev/null 2>&1; then
     setsid mariadbd --user=root --datadir="$run/db" --socket="$run/db/sock" --port=3306 \
         --bind-address=127.0.0.1 >"$run/mariadb.log" 2>&1 &
-    until mysqladmin --socket="$run/db/sock" ping >/dev/null 2>&1; do sleep 1; done
+    wait_for mysqladmin --socket="$run/db/sock" ping
 fi
 if [ -n "$load_schema" ]; then
     mysql --socket="$run/db/sock" <db/schema.sql
@@ -35,10 +45,5 @@ echo $! >"$run/fastcgi.pid"
 nginx -p "$run" -c "$root/nginx.conf"
 
 url=http://127.0.0.1:8080/settingKDSTableZone.aspx
-tries=0
-until curl -sf -o /dev/null "$url"; do
-    tries=$((tries + 1))
-    [ $tries -lt 120 ] || { echo "The page did not answer; see $run/fastcgi.log" >&2; exit 1; }
-    sleep 1
-done
+wait_for curl -sf -o /dev/null "$url"
 echo "The page runs at $url"
