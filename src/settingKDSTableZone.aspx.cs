@@ -272,10 +272,9 @@ public partial class Preferences_settingKDSTableZone : System.Web.UI.Page
           
 
 
-            // j counts the started INSERT. When every zone was left unselected, nothing is
-            // executed, and the pending DELETE is dropped with it, so clearing all zones on the
-            // page never removes saved rows.
-            if ((sql.ToString() != "") && (j!=0))
+            // The DELETE runs even when every zone was left unselected, so clearing all zones on
+            // the page removes their saved rows.
+            if (sql.ToString() != "")
             {
                 db.sqlExecute(sql.ToString(), conn);
                 if (lang == 2)

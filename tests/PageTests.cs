@@ -113,7 +113,7 @@ public class PageTests
     }
 
     [Fact]
-    public void SaveReplacesThePostedZonesRowsAndKeepsThemWhenNothingIsChosen()
+    public void SaveReplacesThePostedZonesRowsAndClearsThemWhenNothingIsChosen()
     {
         long a = Shop("A01");
         long k1 = Kds("K1", a), k2 = Kds("K2", a);
@@ -132,8 +132,8 @@ public class PageTests
         page = PostBack(Get(), new[] { ("ddListShop", (object)"-1"), ("btnSave2", "Save") }
             .Concat(Row(a, z1, -99, -99)).Concat(Row(a, z2, -99, -99)).Concat(Row(a, z3, k1, -99)).ToArray());
 
-        Assert.Contains("alert('กรุณาตั้งค่า KDS')", page);
-        Assert.Equal(saved, Mappings());
+        Assert.Contains("alert('แก้ไขข้อมูลสำเร็จ')", page);
+        Assert.Equal("", Mappings());
     }
 
     [Fact]
