@@ -223,10 +223,6 @@ public partial class Preferences_settingKDSTableZone : System.Web.UI.Page
                 // Each row id is "shopId_zoneId", for example "3_17" gives ZoneID 17.
                 // Convert.ToInt32 makes sure only integers reach the SQL text.
                 arrSubRowId = arrRowID[i].Split('_');
-                if (i == 0)
-                {
-                    string pid = arrSubRowId[0];
-                }
 
                 if (i != 0)
                 {
