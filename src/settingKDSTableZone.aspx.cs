@@ -144,9 +144,7 @@ public partial class Preferences_settingKDSTableZone : System.Web.UI.Page
     {
         // Changing the shop resets to page 1, because the previous page index may exceed the new,
         // smaller zone count.
-        int seg = 1;
-      
-        btnClick(ddListShop.SelectedValue, seg,false);
+        btnClick(ddListShop.SelectedValue, 1, false);
     }
 
     protected void createKDSTableZoneTable(DataTable rsShop, DataTable rsZone, DataTable rsKDS, DataTable rs, int lang, int page, string shopName, bool isExport)
