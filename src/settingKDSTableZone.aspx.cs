@@ -317,7 +317,7 @@ public partial class Preferences_settingKDSTableZone : System.Web.UI.Page
         int limit = page * numLimit;
         int k = 0;
         DataRow[] dr = null;
-        DataRow[] drPage = null;
+        DataRow[] drMapping = null;
         DataRow[] drKDS = null;
 
         DataTable pr = property.getProperty(db, conn);
@@ -394,7 +394,7 @@ public partial class Preferences_settingKDSTableZone : System.Web.UI.Page
                     {
 
                         filter = "ZoneID = " + dr[j]["ZoneID"].ToString();
-                        drPage = rs.Select(filter);
+                        drMapping = rs.Select(filter);
 
                         if ((k >= idx) && (k < limit))
                         {
@@ -415,11 +415,11 @@ public partial class Preferences_settingKDSTableZone : System.Web.UI.Page
                                 // A zone can hold several mapping rows. Any option matching one of
                                 // them is marked selected, and in a single-select the browser
                                 // keeps the last marked one.
-                                if (drPage.GetUpperBound(0) >= 0)
+                                if (drMapping.GetUpperBound(0) >= 0)
                                 {
-                                    for (int m = 0; m < drPage.Length; m++)
+                                    for (int m = 0; m < drMapping.Length; m++)
                                     {
-                                        if (drPage[m]["FromKDSID"].ToString() == drKDS[n]["KDSID"].ToString())
+                                        if (drMapping[m]["FromKDSID"].ToString() == drKDS[n]["KDSID"].ToString())
                                         {
                                             selected = "selected";
                                             break;
@@ -439,11 +439,11 @@ public partial class Preferences_settingKDSTableZone : System.Web.UI.Page
                             {
                                 selected = "";
 
-                                if (drPage.GetUpperBound(0) >= 0)
+                                if (drMapping.GetUpperBound(0) >= 0)
                                 {
-                                    for (int m = 0; m < drPage.Length; m++)
+                                    for (int m = 0; m < drMapping.Length; m++)
                                     {
-                                        if (drPage[m]["ToKDSID"].ToString() == drKDS[n]["KDSID"].ToString())
+                                        if (drMapping[m]["ToKDSID"].ToString() == drKDS[n]["KDSID"].ToString())
                                         {
                                             selected = "selected";
                                             break;
